@@ -1,0 +1,7 @@
+namespace DecryptionExpertFramework
+{
+    public interface IDecryptCapture
+    {
+        bool DecryptCapture(string configFile, out string decryptionResult);
+    }
+}

@@ -1,0 +1,8 @@
+namespace DecryptionExpertFramework
+{
+    public enum Status
+    {
+        Working,
+        Done
+    }
+}
