@@ -48,7 +48,7 @@ namespace NetmonDecryptionExpert
             {
                 for (int i = filePath.Length - 1; i > 0; --i)
                 {
-                    if (filePath[i] == '\\')
+                    if (filePath[i] == Path.DirectorySeparatorChar)
                     {
                         directory = filePath.Substring(0, i + 1);
                         break;
@@ -76,7 +76,7 @@ namespace NetmonDecryptionExpert
             // Local variables
             string tempFolderPath = Path.GetTempPath().Trim();
             string outputFile = filePath;
-            string[] splitPath = outputFile.Split('\\');
+            string[] splitPath = outputFile.Split(Path.DirectorySeparatorChar);
             
             // Create the file.
             try
