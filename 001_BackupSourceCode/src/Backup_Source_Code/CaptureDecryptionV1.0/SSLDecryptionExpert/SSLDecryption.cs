@@ -181,6 +181,7 @@ namespace SSLDecryptionExpert
         /// </summary>
         private void ProcessRecords(Session session, Direction direction, int frame)
         {
+            MemoryStream plaintext = new MemoryStream();
             while (direction.Stream.Count >= 5)
             {
                 if (direction.Stream[0] < 20 || direction.Stream[0] > 23 || direction.Stream[1] != 3)
@@ -195,14 +196,17 @@ namespace SSLDecryptionExpert
                 byte[] record = direction.Stream.GetRange(0, length).ToArray();
                 direction.Stream.RemoveRange(0, length);
                 if (direction.Algorithm != null)
-                    DecryptRecord(session, direction, record, frame);
+                {
+                    byte[] decrypted = DecryptRecord(session, direction, record, frame);
+                    plaintext.Write(decrypted, 0, decrypted.Length);
+                }
                 else if (record[0] == 20 && !direction.Encrypted)
                     ChangeCipherSpec(session, direction);
                 else if (record[0] == 22 && !direction.Encrypted)
                     ProcessHandshake(session, direction, record);
             }
-            if (direction.Algorithm != null && !plaintexts.ContainsKey(frame))
-                plaintexts[frame] = new MemoryStream();
+            if (direction.Algorithm != null)
+                plaintexts[frame] = plaintext;
         }
 
         /// <summary>
@@ -290,9 +294,9 @@ namespace SSLDecryptionExpert
         }
 
         /// <summary>
-        /// Decrypts a record, checks its padding and MAC and adds its plaintext to the frame's.
+        /// Decrypts a record and checks its padding and MAC; returns its plaintext.
         /// </summary>
-        private void DecryptRecord(Session session, Direction direction, byte[] record, int frame)
+        private byte[] DecryptRecord(Session session, Direction direction, byte[] record, int frame)
         {
             int blockLength = direction.Algorithm.BlockSize / 8;
             int start = 5;
@@ -315,9 +319,7 @@ namespace SSLDecryptionExpert
             if (length < 0 || !hmac.ComputeHash(header.Concat(plaintext.Take(length)).ToArray()).SequenceEqual(Part(plaintext, length, macLength)))
                 throw new CryptographicException("The MAC of a record in frame " + (frame + 1) + " does not match.");
             session.Records++;
-            if (!plaintexts.ContainsKey(frame))
-                plaintexts[frame] = new MemoryStream();
-            plaintexts[frame].Write(plaintext, 0, length);
+            return Part(plaintext, 0, length);
         }
 
         /// <summary>
