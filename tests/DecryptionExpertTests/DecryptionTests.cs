@@ -99,7 +99,7 @@ namespace DecryptionExpertTests
         [Fact]
         public void FilterDecryptsOnlyTheConversationItNames()
         {
-            Assert.True(Decrypt("server.pfx", filter: "Conversation == {\"https\":[203.0.113.4,49727]").DecryptionSuccessful, errorText);
+            Assert.True(Decrypt("server.pfx", filter: "Conversation == {\"https\":[203.0.113.4,49727], [203.0.113.8,443]}").DecryptionSuccessful, errorText);
             List<byte[]> output = ReadFrames(Path.Combine(folder, "out.cap"));
             Assert.Equal(ReadFrames(TestData("session.cap"))[8], output[8]);
             Assert.Equal("second request body", Payload(output[22]));

@@ -22,7 +22,7 @@ namespace DecryptionExpertTests
             CommandLineArguments arguments = new CommandLineArguments();
             Assert.True(arguments.ParseCommandLineArguments(new[] { "in.cap", "/s", "/n", "/e", "/o", "out.cap", "/t", "server.pfx", "/p", "test", "/l", "log.txt",
                 "/c", "Conversation == {\"https\":[203.0.113.4,49726], [203.0.113.8,44243]}" }));
-            Assert.Equal(new object[] { "in.cap", true, false, true, "out.cap", "server.pfx", "test", "log.txt", "Conversation == {\"https\":[203.0.113.4,49726]," },
+            Assert.Equal(new object[] { "in.cap", true, false, true, "out.cap", "server.pfx", "test", "log.txt", "Conversation == {\"https\":[203.0.113.4,49726], [203.0.113.8,44243]}" },
                 new object[] { arguments.CaptureFileName, arguments.IsStartingNow, arguments.IsRunningNetmonAfter, arguments.IsSuppressingErrors, arguments.OutputPath,
                     arguments.CertificatePath, arguments.CertificatePassword, arguments.LogPath, arguments.ConversationFilter });
         }

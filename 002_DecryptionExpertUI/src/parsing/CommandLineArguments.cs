@@ -288,12 +288,12 @@ namespace Microsoft.NetworkMonitor.Automation
                         int stoppingIndex = argsList[1].IndexOf("==");
                         if (stoppingIndex != -1)
                         {
-                            // Syntax is proper. Now remove all strings till { or till space
+                            // Syntax is proper. Now keep all strings till the closing }
                             // For that get the index of the "{" after "=="
                             stoppingIndex += 4;
 
                             parsedString = argsList[1].Substring(0, stoppingIndex);
-                            for (; argsList[1].Length != (stoppingIndex) && argsList[1].Substring(stoppingIndex, 1) != " "; stoppingIndex++)
+                            for (; argsList[1].Length != (stoppingIndex) && argsList[1].Substring(stoppingIndex - 1, 1) != "}"; stoppingIndex++)
                             {
                                 parsedString += argsList[1].Substring(stoppingIndex, 1);
                             }

@@ -147,7 +147,7 @@ namespace SSLDecryptionExpert
             payloadOffsets[frame] = tcp + (data[tcp + 12] >> 4) * 4;
             string source = string.Format("[{0}.{1}.{2}.{3},{4}]", data[26], data[27], data[28], data[29], BigEndian(data, tcp, 2));
             string destination = string.Format("[{0}.{1}.{2}.{3},{4}]", data[30], data[31], data[32], data[33], BigEndian(data, tcp + 2, 2));
-            if (conversationFilter.Length > 0 && !conversationFilter.Contains(source) && !conversationFilter.Contains(destination))
+            if (conversationFilter.Length > 0 && (!conversationFilter.Contains(source) || !conversationFilter.Contains(destination)))
                 return;
 
             string name = string.CompareOrdinal(source, destination) < 0 ? source + " <-> " + destination : destination + " <-> " + source;
