@@ -41,7 +41,7 @@ namespace DecryptionExpertTests
             return Encoding.ASCII.GetString(frame, start, frame.Length - start);
         }
 
-        private DecryptNetmonCapture Decrypt(string certificate, string password = "test", string filter = "", string ssl = "TRUE", string capture = "session.cap")
+        private DecryptNetmonCapture Decrypt(string certificate, string password = "test", string filter = "", string ssl = "TRUE", string capture = "session.cap", DecryptNetmonCapture decryption = null)
         {
             string config = Path.Combine(folder, "config.xml");
             string properties = string.Concat(new Dictionary<string, string>
@@ -54,7 +54,7 @@ namespace DecryptionExpertTests
                 { "ConversationFilter", filter }
             }.Select(p => "<Property name=\"" + p.Key + "\" value=\"" + SecurityElement.Escape(p.Value) + "\" />"));
             File.WriteAllText(config, "<config><Protocols><Protocol name=\"SSL\" selected=\"" + ssl + "\" /></Protocols><Properties>" + properties + "</Properties></config>");
-            DecryptNetmonCapture decryption = new DecryptNetmonCapture();
+            decryption = decryption ?? new DecryptNetmonCapture();
             decryption.DecryptCapture(config, out errorText);
             return decryption;
         }
@@ -123,9 +123,12 @@ namespace DecryptionExpertTests
         }
 
         [Fact]
-        public void SslNotSelectedDoesNothing()
+        public void SslNotSelectedDoesNothingAfterEarlierRunsOnTheSameInstance()
         {
-            Assert.False(Decrypt("server.pfx", ssl: "FALSE").DecryptionSuccessful);
+            DecryptNetmonCapture decryption = Decrypt("server.pfx", "wrong");
+            Assert.True(Decrypt("server.pfx", decryption: decryption).DecryptionSuccessful, errorText);
+            File.Delete(Path.Combine(folder, "out.cap"));
+            Assert.False(Decrypt("server.pfx", ssl: "FALSE", decryption: decryption).DecryptionSuccessful);
             Assert.False(File.Exists(Path.Combine(folder, "out.cap")));
         }
 

@@ -45,6 +45,9 @@ namespace DecryptionExpertFramework
             decryptionResult = string.Empty;
             passwordMismatch = false;
             incorrectCertificate = false;
+            status = Status.Working;
+            result = false;
+            this.decryptionResult = string.Empty;
             this.configFile = configFile;
             GetSelectedProtocols();
             if (isSSLSelcted)
@@ -80,6 +83,7 @@ namespace DecryptionExpertFramework
 
         public void GetSelectedProtocols()
         {
+            isSSLSelcted = false;
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(configFile);
