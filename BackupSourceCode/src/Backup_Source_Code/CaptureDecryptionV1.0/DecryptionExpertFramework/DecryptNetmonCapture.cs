@@ -15,7 +15,7 @@ namespace DecryptionExpertFramework
         private Status status;
         private bool result;
         private string configFile = string.Empty;
-        private bool isSSLSelcted = false;
+        private bool isSSLSelected = false;
 
         public event LogEventHandler Log;
         public delegate void LogEventHandler(string statusMessage);
@@ -50,7 +50,7 @@ namespace DecryptionExpertFramework
             this.decryptionResult = string.Empty;
             this.configFile = configFile;
             GetSelectedProtocols();
-            if (isSSLSelcted)
+            if (isSSLSelected)
             {
                 SSLDecryptionExpert.SSLDecryption ssl = new SSLDecryptionExpert.SSLDecryption();
                 ssl.Log += new SSLDecryptionExpert.SSLDecryption.LogEventHandler(this.UpdateStatus);
@@ -83,7 +83,7 @@ namespace DecryptionExpertFramework
 
         public void GetSelectedProtocols()
         {
-            isSSLSelcted = false;
+            isSSLSelected = false;
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(configFile);
@@ -93,7 +93,7 @@ namespace DecryptionExpertFramework
                 if (protocol.Attributes[0].Value.Equals("SSL", StringComparison.OrdinalIgnoreCase) &&
                     protocol.Attributes[1].Value.Equals("TRUE", StringComparison.OrdinalIgnoreCase))
                 {
-                    isSSLSelcted = true;
+                    isSSLSelected = true;
                 }
             }
         }
@@ -102,8 +102,7 @@ namespace DecryptionExpertFramework
         {
             Dictionary<string, string> configProperties = DefUtils.GetConfigProperties(configFile);
             SSLDecryptionExpert.SSLDecryption ssl = (SSLDecryptionExpert.SSLDecryption)obj;
-            bool decryptionResult = ssl.SslDecryptCapture(configProperties,ref this.decryptionResult);
-            result = decryptionResult;
+            result = ssl.SslDecryptCapture(configProperties,ref this.decryptionResult);
             status = Status.Done;
         }
     }
