@@ -75,8 +75,7 @@ namespace NetmonDecryptionExpert
 
             // Local variables
             string tempFolderPath = Path.GetTempPath().Trim();
-            string outputFile = filePath;
-            string[] splitPath = outputFile.Split(Path.DirectorySeparatorChar);
+            string[] splitPath = filePath.Split(Path.DirectorySeparatorChar);
             
             // Create the file.
             try
